@@ -344,7 +344,7 @@ namespace Holo.Virtual.Users
             this._inPublicroom = false;
             this._ROOMACCESS_PRIMARY_OK = true;
             this._ROOMACCESS_SECONDARY_OK = true;
-            if (this._ROOMACCESS_SECONDARY_OK && this._inPublicroom)
+            if (this._ROOMACCESS_SECONDARY_OK && !this._inPublicroom)
             {
                 string ccts;
                 using (DatabaseClient client = Eucalypt.dbManager.GetClient())
@@ -591,6 +591,33 @@ namespace Holo.Virtual.Users
                     this.sendData("AGcam1 targetcamera " + this.roomUser.roomUID);
                 }
             }
+        }
+
+        // Buying: page id and item id (VL64), a string and a flag. The credits come off and the item goes into the hand;
+        // too few credits, or no such item on the page: AD.
+        internal void ProcessPacketAd()
+        {
+            int pageId = Encoding.decodeVL64(this.currentPacket.Substring(2));
+            int itemId = Encoding.decodeVL64(this.currentPacket.Substring(2 + Encoding.encodeVL64(pageId).Length));
+            using (DatabaseClient client = Eucalypt.dbManager.GetClient())
+            {
+                client.AddParamWithValue("page", pageId);
+                client.AddParamWithValue("item", itemId);
+                client.AddParamWithValue("userid", this.userID);
+                DataRow row = client.getRow("SELECT tid,price FROM catalogue_items WHERE id = @item AND page_id = @page");
+                int credits = client.getInt("SELECT credits FROM users WHERE id = @userid");
+                if ((row == null) || (credits < Convert.ToInt32(row["price"])))
+                {
+                    this.sendData("AD");
+                    return;
+                }
+                client.AddParamWithValue("tid", row["tid"]);
+                client.AddParamWithValue("price", row["price"]);
+                client.runQuery("UPDATE users SET credits = credits - @price WHERE id = @userid");
+                client.runQuery("INSERT INTO furniture(tid,ownerid) VALUES (@tid,@userid)");
+                this.sendData("@F" + client.getInt("SELECT credits FROM users WHERE id = @userid"));
+            }
+            this.refreshHand("last");
         }
     }
 }
