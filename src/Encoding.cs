@@ -1,6 +1,8 @@
 namespace Holo
 {
     using System;
+    using System.Data;
+    using StringBuilder = System.Text.StringBuilder;
 
     // The client's number formats. B64: a fixed count of characters, each 64 plus 6 bits, the most significant first.
     // VL64: the first character is 64 plus the lowest two bits, 4 for a negative number and 8 times the count of characters;
@@ -35,6 +37,20 @@ namespace Holo
                 rest += (char)(64 + (bits & 63));
             }
             return (char)(64 + (Math.Abs(value) & 3) + (value < 0 ? 4 : 0) + ((rest.Length + 1) << 3)) + rest;
+        }
+
+        // A table of numbers: the count of rows, then each row's values.
+        public static string encodeVL64Rows(DataTable table)
+        {
+            StringBuilder builder = new StringBuilder(encodeVL64(table.Rows.Count));
+            foreach (DataRow row in table.Rows)
+            {
+                foreach (object value in row.ItemArray)
+                {
+                    builder.Append(encodeVL64(Convert.ToInt32(value)));
+                }
+            }
+            return builder.ToString();
         }
 
         public static int decodeVL64(string data)

@@ -7,7 +7,6 @@ namespace Holo.Virtual.Users
     using System.Data;
     using System.Net;
     using System.Net.Sockets;
-    using StringBuilder = System.Text.StringBuilder;
     using System.Threading.Tasks;
 
     // One connected player: reads the client's packets, hands each to Handler, and writes what sendData gives.
@@ -107,15 +106,7 @@ namespace Holo.Virtual.Users
                 client.AddParamWithValue("userid", this.userID);
                 table = client.getTable(query);
             }
-            StringBuilder builder = new StringBuilder(Encoding.encodeVL64(table.Rows.Count));
-            foreach (DataRow row in table.Rows)
-            {
-                foreach (object value in row.ItemArray)
-                {
-                    builder.Append(Encoding.encodeVL64(Convert.ToInt32(value)));
-                }
-            }
-            return builder.ToString();
+            return Encoding.encodeVL64Rows(table);
         }
     }
 }
