@@ -80,8 +80,9 @@ namespace Holo.Tests
             Assert.Equal("Gz" + VL(5) + VL(0) + VL(700) + VL(5) + VL(700) + VL(40) + VL(700) + VL(200) + VL(700) + VL(2000) + VL(700), player.Expect("Gz"));
             player.Send("F^" + VL(5) + Items(player, 5));
             player.Expect("AC");
+            string hand = player.Expect("BL");
             int present = DbInt("SELECT id FROM furniture WHERE ownerid = @p0 AND tid = 1627", player.userID);
-            Assert.Equal("BLI" + VL(present) + VL(1627), player.Expect("BL"));
+            Assert.Equal("BLI" + VL(present) + VL(1627), hand);
             player.Expect("G{HH");
             Assert.Equal("700 -1", Db("SELECT CONCAT(f.tid,' ',f.roomid) FROM furniture_presents p JOIN furniture f ON f.id = p.itemid WHERE p.id = @p0", present));
             Assert.Equal("0", Db("SELECT COUNT(*) FROM furniture WHERE ownerid = @p0 AND tid = 900", player.userID));
