@@ -73,7 +73,7 @@ namespace Holo.Virtual.Users
             {
                 int userid = Encoding.decodeVL64(this.currentPacket.Substring(2));
                 virtualUser user = Managers.userManager.getUser(userid);
-                if ((user != null) && (user.roomUser.roomID == this.roomUser.roomID))
+                if ((user != null) && (user.roomUser != null) && (user.roomUser.roomID == this.roomUser?.roomID))
                 {
                     using (DatabaseClient client = Eucalypt.dbManager.GetClient())
                     {
@@ -83,6 +83,8 @@ namespace Holo.Virtual.Users
                             client.runQuery("UPDATE users SET respect_received = respect_received + 1 WHERE id = " + userid + " LIMIT 1");
                             client.runQuery("UPDATE users SET respect_given = respect_given + 1 WHERE id = " + this.userID + " LIMIT 1");
                         }
+                        client.AddParamWithValue("userid", this.userID);
+                        client.runQuery("UPDATE users SET respect_left = respect_left - 1 WHERE id = @userid");
                     }
                     this.Room.sendData("Fx" + Encoding.encodeVL64(userid) + Encoding.encodeVL64(this.Respect));
                     this.Respect--;
@@ -128,10 +130,8 @@ namespace Holo.Virtual.Users
                 {
                     return;
                 }
-                if (client.getInt("DELETE num FROM users_effects WHERE effect_timeleft = '0' LIMIT 1") > 0)
-                {
-                    return;
-                }
+                client.AddParamWithValue("userid", this.userID);
+                client.runQuery("DELETE FROM users_effects WHERE userid = @userid AND effect_timeleft = '0' LIMIT 1");
                 client.runQuery("UPDATE users_effects SET effect_activated = '1' WHERE userid = '" + this.userID + "' AND effect_id = " + effectId + " LIMIT 1");
                 this.sendData("GN" + Encoding.encodeVL64(effectId) + Encoding.encodeVL64(client.getInt("SELECT effect_timemax FROM users_effects WHERE userid = '" + this.userID + "' AND effect_id = '" + effectId + "' AND effect_activated = '1' LIMIT 1")));
             }
@@ -173,7 +173,7 @@ namespace Holo.Virtual.Users
                 {
                     realBrightness = 0xff;
                 }
-                if (realBrightness < 0x9b)
+                if (realBrightness < 0x55)
                 {
                     realBrightness = 0x55;
                 }
@@ -397,7 +397,9 @@ namespace Holo.Virtual.Users
             {
                 using (DatabaseClient client = Eucalypt.dbManager.GetClient())
                 {
-                    if (client.getInt("SELECT ownerid FROM furniture WHERE id = '" + item1 + "'") == this.userID)
+                    client.AddParamWithValue("userid", this.userID);
+                    client.AddParamWithValue("items", string.Join(",", item1, item2, item3, item4, item5));
+                    if ((client.getInt("SELECT COUNT(*) FROM furniture WHERE ownerid = @userid AND FIND_IN_SET(id, @items)") == 5) && (client.getInt("SELECT ownerid FROM furniture WHERE id = '" + item1 + "'") == this.userID))
                     {
                         client.runQuery("UPDATE furniture SET ownerid = '-1' WHERE id = '" + item1 + "' LIMIT 1");
                         if (client.getInt("SELECT ownerid FROM furniture WHERE id = '" + item2 + "'") == this.userID)
@@ -416,7 +418,7 @@ namespace Holo.Virtual.Users
                                         client.runQuery("INSERT INTO furniture(tid,ownerid,var) VALUES (1627," + this.userID + ",'" + DateTime.Now.ToString("yyyy-MM-dd") + "')");
                                         int presentId = 0;
                                         int rewardItemId = 0;
-                                        presentId = client.getInt("SELECT MAX(id) FROM furniture");
+                                        presentId = client.getInt("SELECT LAST_INSERT_ID()");
                                         int chance = 0;
                                         int roll = new Random().Next(1, 0x2710);
                                         if ((roll > 0x251c) && (chance == 0))
@@ -437,7 +439,7 @@ namespace Holo.Virtual.Users
                                         }
                                         int rewardTemplateId = client.getInt("SELECT rclr_reward FROM system_recycler WHERE chance = '" + chance + "' ORDER BY RAND() LIMIT 1");
                                         client.runQuery("INSERT INTO furniture(tid,roomid,ownerid) VALUES (" + rewardTemplateId + ",'-1','" + this.userID + "')");
-                                        rewardItemId = client.getInt("SELECT MAX(id) FROM furniture");
+                                        rewardItemId = client.getInt("SELECT LAST_INSERT_ID()");
                                         client.runQuery("INSERT INTO furniture_presents(id,itemid) VALUES ('" + presentId + "','" + rewardItemId + "')");
                                         this.refreshHand("last");
                                         this.sendData("G{" + "HH");
@@ -460,13 +462,13 @@ namespace Holo.Virtual.Users
                     return;
                 }
             }
-            int length = Microsoft.VisualBasic.Strings.Len(roomId);
+            int length = 2 + Encoding.encodeVL64(roomId).Length;
             string icon = this.currentPacket.Substring(length);
             using (DatabaseClient client2 = Eucalypt.dbManager.GetClient())
             {
                 client2.AddParamWithValue("icon", icon);
                 client2.runQuery("UPDATE rooms SET room_icon = @icon WHERE id = '" + roomId + "'");
-                DataRow row = client2.getRow("SELECT name,description,owner,superusers,visitors_now,visitors_max,tag1,tag2,room_icon FROM rooms WHERE id = '" + this._roomID + "'");
+                DataRow row = client2.getRow("SELECT name,description,owner,superusers,visitors_now,visitors_max,tag1,tag2,room_icon FROM rooms WHERE id = '" + roomId + "'");
                 string mytag = Convert.ToString(row["tag1"]);
                 string tag2 = Convert.ToString(row["tag2"]);
                 StringBuilder builder = new StringBuilder("");
@@ -490,10 +492,10 @@ namespace Holo.Virtual.Users
                     object[] tagParts = new object[] { "J", mytag, Convert.ToChar(2), tag2, Convert.ToChar(2) };
                     builder.Append(string.Concat(tagParts));
                 }
-                this.sendData("GI" + Encoding.encodeVL64(this._roomID) + "H");
-                this.Room.sendData("GH" + Encoding.encodeVL64(this._roomID));
-                object[] roomParts = new object[] { "GFH", Encoding.encodeVL64(this._roomID), "H", Convert.ToString(row["name"]), Convert.ToChar(2), Convert.ToString(row["owner"]), Convert.ToChar(2), Encoding.encodeVL64(Convert.ToInt16(row["superusers"])), Encoding.encodeVL64(Convert.ToInt16(row["visitors_now"])), Encoding.encodeVL64(Convert.ToInt16(row["visitors_max"])), Convert.ToString(row["description"]), Convert.ToChar(2), "HHHH", Convert.ToChar(2), builder, Convert.ToString(row["room_icon"]) };
-                this.Room.sendData(string.Concat(roomParts));
+                this.sendData("GI" + Encoding.encodeVL64(roomId) + "H");
+                Managers.roomManager.getRoom(roomId)?.sendData("GH" + Encoding.encodeVL64(roomId));
+                object[] roomParts = new object[] { "GFH", Encoding.encodeVL64(roomId), "H", Convert.ToString(row["name"]), Convert.ToChar(2), Convert.ToString(row["owner"]), Convert.ToChar(2), Encoding.encodeVL64(Convert.ToInt16(row["superusers"])), Encoding.encodeVL64(Convert.ToInt16(row["visitors_now"])), Encoding.encodeVL64(Convert.ToInt16(row["visitors_max"])), Convert.ToString(row["description"]), Convert.ToChar(2), "HHHH", Convert.ToChar(2), builder, Convert.ToString(row["room_icon"]) };
+                Managers.roomManager.getRoom(roomId)?.sendData(string.Concat(roomParts));
             }
         }
 
@@ -508,7 +510,7 @@ namespace Holo.Virtual.Users
                 client.AddParamWithValue("owner", this._Username);
                 roomCount = client.getInt("SELECT count(id) FROM rooms WHERE owner = @owner");
             }
-            if (roomCount <= sval)
+            if (roomCount < sval)
             {
                 builder.Append(Encoding.encodeVL64(0));
             }
@@ -537,7 +539,7 @@ namespace Holo.Virtual.Users
             }
             using (DatabaseClient client = Eucalypt.dbManager.GetClient())
             {
-                int model = client.getInt("SELECT model FROM rooms WHERE id = '" + roomid + "'");
+                string model = client.getString("SELECT model FROM rooms WHERE id = '" + roomid + "'");
                 this.sendData("GE" + model);
                 this.sendData("@S");
                 this.sendData("Bf - RalviVik V4!");

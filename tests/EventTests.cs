@@ -55,13 +55,15 @@ namespace Holo.Tests
         public void AnOwnedEffectIsActivatedOnce()
         {
             Client player = Player();
-            Db("INSERT INTO users_effects (userid,effect_id,effect_timemax) VALUES (@p0,5,60)", player.userID);
+            Db("INSERT INTO users_effects (userid,effect_id,effect_timemax,effect_timeleft) VALUES (@p0,5,60,60)", player.userID);
             player.Send("Er");
             Assert.Equal("GLI" + VL(5) + VL(60) + "H", player.Expect("GL"));
             player.Send("Eu" + VL(9));
             player.ExpectNone("GN");
+            Db("INSERT INTO users_effects (userid,effect_id,effect_timemax,effect_activated) VALUES (@p0,7,60,1),(0,7,60,1)", player.userID);
             player.Send("Eu" + VL(5));
             Assert.Equal("GN" + VL(5) + VL(60), player.Expect("GN"));
+            Assert.Equal("0", Db("SELECT GROUP_CONCAT(userid) FROM users_effects WHERE effect_id = 7"));
             player.Send("Eu" + VL(5));
             player.ExpectNone("GN");
         }
@@ -89,10 +91,10 @@ namespace Holo.Tests
         }
 
         [Fact]
-        public void TheRecyclerTakesNothingWhenTheFirstItemIsAnothers()
+        public void TheRecyclerTakesNothingWhenAnItemIsAnothers()
         {
             Client player = Player(), other = Player();
-            player.Send("F^" + VL(5) + Items(other, 1) + Items(player, 4));
+            player.Send("F^" + VL(5) + Items(player, 4) + Items(other, 1));
             player.ExpectNone("AC");
             Assert.Equal("5", Db("SELECT COUNT(*) FROM furniture WHERE ownerid IN (@p0,@p1)", player.userID, other.userID));
         }

@@ -10,7 +10,7 @@ namespace Holo.Tests
         {
             Client player = Player();
             player.Send("FD" + VL(1));
-            Assert.Equal("GE3", player.Expect("GE"));
+            Assert.Equal("GElobby_a", player.Expect("GE"));
             Assert.Equal(new[] { "@S", "Bf - RalviVik V4!", "Du", "AEhh_room_lobby cam1\u0002I" }, new[] { player.Next(), player.Next(), player.Next(), player.Next() });
             player.Send("FF");
             string statuses = player.Expect("@b");
@@ -58,6 +58,7 @@ namespace Holo.Tests
             Client owner = Player(), guest = Player();
             int room = owner.EnterNewRoom();
             guest.Enter(room);
+            owner.Send("FD" + VL(1));
             owner.Send("FB" + VL(room) + "icon1");
             Assert.Equal("GI" + VL(room) + "H", owner.Expect("GI"));
             Assert.Equal("GH" + VL(room), guest.Expect("GH"));
@@ -73,7 +74,7 @@ namespace Holo.Tests
             Client player = Player();
             player.Send("FC");
             Assert.Equal("H@H" + VL(10), player.Expect("H@"));
-            Db("INSERT INTO rooms (owner) SELECT @p0 FROM seq_1_to_11", player.name);
+            Db("INSERT INTO rooms (owner) SELECT @p0 FROM seq_1_to_10", player.name);
             player.Send("FC");
             Assert.Equal("H@I" + VL(10), player.Expect("H@"));
         }
@@ -102,7 +103,7 @@ namespace Holo.Tests
             giver.ExpectNone("Fx");
             taker.ExpectNone("Fx");
             Assert.Equal("1", Db("SELECT COUNT(*) FROM users_respected WHERE userid = @p0 AND respectedid = @p1", giver.userID, taker.userID));
-            Assert.Equal("1 1", Db("SELECT CONCAT(g.respect_given,' ',t.respect_received) FROM users g, users t WHERE g.id = @p0 AND t.id = @p1", giver.userID, taker.userID));
+            Assert.Equal("1 1 0", Db("SELECT CONCAT(g.respect_given,' ',t.respect_received,' ',g.respect_left) FROM users g, users t WHERE g.id = @p0 AND t.id = @p1", giver.userID, taker.userID));
         }
 
         [Fact]

@@ -16,9 +16,10 @@ namespace Holo.Managers
             return rooms.ContainsKey(roomID);
         }
 
+        // Null for a room that nobody has entered.
         public static virtualRoom getRoom(int roomID)
         {
-            return rooms[roomID];
+            return rooms.GetValueOrDefault(roomID);
         }
 
         public static void addRoom(int roomID, virtualRoom room)
