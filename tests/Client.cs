@@ -59,13 +59,17 @@ namespace Holo.Tests
 
         public static int DbInt(string query, params object[] values) => int.Parse(Db(query, values));
 
-        // A new user, the columns set as given, who sends F_ with the ticket.
-        public static Client Player(string set = "rank = 1")
+        // A new user, the columns set as given and the fuseright added, who sends F_ with the ticket.
+        public static Client Player(string set = "rank = 1", string fuseright = null)
         {
             Client client = new Client { name = "u" + Guid.NewGuid().ToString("N").Substring(0, 12) };
             Db("INSERT INTO users (name,ticket_sso,ipaddress_last) VALUES (@p0,@p0,'127.0.0.1')", client.name);
             client.userID = DbInt("SELECT id FROM users WHERE name = @p0", client.name);
             Db("UPDATE users SET " + set + " WHERE id = @p0", client.userID);
+            if (fuseright != null)
+            {
+                Db("INSERT INTO users_fuserights (userid,fuseright) VALUES (@p0,@p1)", client.userID, fuseright);
+            }
             client.Send("F_" + Str(client.name));
             return client;
         }

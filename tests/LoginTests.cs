@@ -19,8 +19,7 @@ namespace Holo.Tests
         [Fact]
         public void LogInSendsRightsAndTheWelcomeAndOpensTheOtherPackets()
         {
-            Client player = Player("rank = 1, respect_left = 0, dailyrespect = 'long ago'");
-            Db("INSERT INTO users_fuserights (userid,fuseright) VALUES (@p0,'fuse_own')", player.userID);
+            Client player = Player("rank = 1, respect_left = 0, dailyrespect = 'long ago'", "fuse_own");
             Client moderator = Player("rank = 5");
             Assert.Equal("@Bfuse_login\u0002fuse_own\u0002", player.Next());
             Assert.Equal("FiH", player.Expect("Fi"));
