@@ -493,9 +493,10 @@ namespace Holo.Virtual.Users
                     builder.Append(string.Concat(tagParts));
                 }
                 this.sendData("GI" + Encoding.encodeVL64(roomId) + "H");
-                Managers.roomManager.getRoom(roomId)?.sendData("GH" + Encoding.encodeVL64(roomId));
+                virtualRoom room = Managers.roomManager.getRoom(roomId);
+                room?.sendData("GH" + Encoding.encodeVL64(roomId));
                 object[] roomParts = new object[] { "GFH", Encoding.encodeVL64(roomId), "H", Convert.ToString(row["name"]), Convert.ToChar(2), Convert.ToString(row["owner"]), Convert.ToChar(2), Encoding.encodeVL64(Convert.ToInt16(row["superusers"])), Encoding.encodeVL64(Convert.ToInt16(row["visitors_now"])), Encoding.encodeVL64(Convert.ToInt16(row["visitors_max"])), Convert.ToString(row["description"]), Convert.ToChar(2), "HHHH", Convert.ToChar(2), builder, Convert.ToString(row["room_icon"]) };
-                Managers.roomManager.getRoom(roomId)?.sendData(string.Concat(roomParts));
+                room?.sendData(string.Concat(roomParts));
             }
         }
 
