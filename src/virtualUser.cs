@@ -54,7 +54,7 @@ namespace Holo.Virtual.Users
         {
             this._guideRequest = -1;
         }
-        internal void ProcessPacketEPAR()
+        internal void ProcessPacketEndEvent()
         {
             if (((this._hostsEvent && this._isOwner) && (!this._inPublicroom && (this.roomUser != null))))
             {
@@ -91,7 +91,7 @@ namespace Holo.Virtual.Users
                 }
             }
         }
-        internal void ProcessPacketESL()
+        internal void ProcessPacketEditEvent()
         {
             if (((this._hostsEvent && this._isOwner) && (!this._inPublicroom && (this.roomUser != null))))
             {
@@ -147,7 +147,7 @@ namespace Holo.Virtual.Users
                 }
             }
         }
-        internal void ProcessPacketEUT()
+        internal void ProcessPacketListEvents()
         {
             int categoryid = Encoding.decodeVL64(this.currentPacket.Substring(2));
             if ((categoryid >= 1) && (categoryid <= 11))
@@ -300,7 +300,7 @@ namespace Holo.Virtual.Users
                 }
             }
         }
-        internal void ProcessPacketDaV()
+        internal void ProcessPacketDa()
         {
             int centralId;
             using (DatabaseClient client = Eucalypt.dbManager.GetClient())
@@ -324,11 +324,11 @@ namespace Holo.Virtual.Users
                 }
             }
         }
-        internal void ProcessPacketF464()
+        internal void ProcessPacketRecyclerStatus()
         {
             this.sendData("G{" + "IH");
         }
-        internal void ProcessPacketD_V()
+        internal void ProcessPacketD_()
         {
             string model;
             int length = this.currentPacket.Length;
@@ -380,12 +380,12 @@ namespace Holo.Virtual.Users
             this.sendData("Fx" + Encoding.encodeVL64(userid) + Encoding.encodeVL64(this.Respect));
         }
 
-        internal void ProcessPacketF873()
+        internal void ProcessPacketRecyclerPrizes()
         {
             this.sendData("Gz" + Managers.recyclerManager.rewardString);
         }
 
-        internal void ProcessPacketF893()
+        internal void ProcessPacketRecycle()
         {
             int itemCount = Encoding.decodeVL64(this.currentPacket.Substring(2));
             int item1 = Encoding.decodeVL64(this.currentPacket.Substring(2 + Encoding.encodeVL64(itemCount).Length));
