@@ -4,7 +4,6 @@ namespace Holo.Virtual.Users
     using Ion.Storage;
     using System;
     using System.Data;
-    using System.Runtime.InteropServices;
     using StringBuilder = System.Text.StringBuilder;
 
     public partial class virtualUser
@@ -25,7 +24,7 @@ namespace Holo.Virtual.Users
         {
             this._guideCount = 0;
             virtualUser user = Managers.userManager.getUser(this._guideRequest);
-            if ((user != null) && (user._isLoggedIn && (this._guideRoom > 0)) && (this._guideRoom > 0))
+            if ((user != null) && (user._isLoggedIn && (this._guideRoom > 0)))
             {
                 using (DatabaseClient client = Eucalypt.dbManager.GetClient())
                 {
@@ -281,7 +280,7 @@ namespace Holo.Virtual.Users
                     {
                         centralId = client4.getInt("SELECT centralid FROM users WHERE id = '" + this.userID + "'");
                     }
-                    if (Convert.ToString(centralId) != "0")
+                    if (centralId != 0)
                     {
                         this.sendData("GG" + Encoding.encodeVL64(centralId) + "\x0001");
                     }
@@ -326,14 +325,12 @@ namespace Holo.Virtual.Users
         }
         internal void ProcessPacketRecyclerStatus()
         {
-            this.sendData("G{" + "IH");
+            this.sendData("G{IH");
         }
         internal void ProcessPacketD_()
         {
             string model;
-            int length = this.currentPacket.Length;
-            int idLength = length - 5;
-            int roomid = Encoding.decodeVL64(this.currentPacket.Substring(2, idLength));
+            int roomid = Encoding.decodeVL64(this.currentPacket.Substring(2, this.currentPacket.Length - 5));
             this.sendData("Bf");
             this.sendData("@S");
             if ((this.Room != null) && (this.roomUser != null))
@@ -355,8 +352,7 @@ namespace Holo.Virtual.Users
                 {
                     model = client2.getString("SELECT model FROM rooms WHERE id = '" + roomid + "'");
                 }
-                object[] parts = new object[] { "AE", ccts, Convert.ToChar(2), Encoding.encodeVL64(roomid) };
-                this.sendData(string.Concat(parts));
+                this.sendData("AE" + ccts + Convert.ToChar(2) + Encoding.encodeVL64(roomid));
                 this._ROOMACCESS_SECONDARY_OK = true;
                 if (Managers.roomManager.containsRoom(this._roomID))
                 {
@@ -416,9 +412,7 @@ namespace Holo.Virtual.Users
                                         client.runQuery("UPDATE furniture SET ownerid = '-1' WHERE id = '" + item5 + "' LIMIT 1");
                                         this.sendData("AC");
                                         client.runQuery("INSERT INTO furniture(tid,ownerid,var) VALUES (1627," + this.userID + ",'" + DateTime.Now.ToString("yyyy-MM-dd") + "')");
-                                        int presentId = 0;
-                                        int rewardItemId = 0;
-                                        presentId = client.getInt("SELECT LAST_INSERT_ID()");
+                                        int presentId = client.getInt("SELECT LAST_INSERT_ID()");
                                         int chance = 0;
                                         int roll = new Random().Next(1, 0x2710);
                                         if ((roll > 0x251c) && (chance == 0))
@@ -439,10 +433,10 @@ namespace Holo.Virtual.Users
                                         }
                                         int rewardTemplateId = client.getInt("SELECT rclr_reward FROM system_recycler WHERE chance = '" + chance + "' ORDER BY RAND() LIMIT 1");
                                         client.runQuery("INSERT INTO furniture(tid,roomid,ownerid) VALUES (" + rewardTemplateId + ",'-1','" + this.userID + "')");
-                                        rewardItemId = client.getInt("SELECT LAST_INSERT_ID()");
+                                        int rewardItemId = client.getInt("SELECT LAST_INSERT_ID()");
                                         client.runQuery("INSERT INTO furniture_presents(id,itemid) VALUES ('" + presentId + "','" + rewardItemId + "')");
                                         this.refreshHand("last");
-                                        this.sendData("G{" + "HH");
+                                        this.sendData("G{HH");
                                     }
                                 }
                             }
@@ -489,8 +483,7 @@ namespace Holo.Virtual.Users
                 }
                 else if (((mytag != "") && (tag2 != "")))
                 {
-                    object[] tagParts = new object[] { "J", mytag, Convert.ToChar(2), tag2, Convert.ToChar(2) };
-                    builder.Append(string.Concat(tagParts));
+                    builder.Append("J" + mytag + Convert.ToChar(2) + tag2 + Convert.ToChar(2));
                 }
                 this.sendData("GI" + Encoding.encodeVL64(roomId) + "H");
                 virtualRoom room = Managers.roomManager.getRoom(roomId);
@@ -525,19 +518,9 @@ namespace Holo.Virtual.Users
 
         internal void ProcessPacketFD()
         {
-            bool flag;
             Out.WriteLine(Convert.ToString(this.currentPacket.Length));
-            int length = this.currentPacket.Length;
-            int idLength = length - 2;
-            int roomid = Encoding.decodeVL64(this.currentPacket.Substring(2, idLength));
-            if (this.currentPacket.Substring(2, 1) == "I")
-            {
-                flag = true;
-            }
-            else
-            {
-                flag = false;
-            }
+            int roomid = Encoding.decodeVL64(this.currentPacket.Substring(2));
+            bool publicroom = this.currentPacket.Substring(2, 1) == "I";
             using (DatabaseClient client = Eucalypt.dbManager.GetClient())
             {
                 string model = client.getString("SELECT model FROM rooms WHERE id = '" + roomid + "'");
@@ -552,7 +535,7 @@ namespace Holo.Virtual.Users
                 this.Room.removeUser(this.roomUser.roomUID, false, "");
             }
             this._roomID = roomid;
-            this._inPublicroom = flag;
+            this._inPublicroom = publicroom;
             this._ROOMACCESS_PRIMARY_OK = true;
             if (this._inPublicroom)
             {
@@ -566,8 +549,7 @@ namespace Holo.Virtual.Users
                 {
                     roomModel = client3.getString("SELECT model FROM rooms WHERE id = '" + roomid + "'");
                 }
-                object[] parts = new object[] { "AE", ccts, Convert.ToChar(2), Encoding.encodeVL64(roomid) };
-                this.sendData(string.Concat(parts));
+                this.sendData("AE" + ccts + Convert.ToChar(2) + Encoding.encodeVL64(roomid));
                 this._ROOMACCESS_SECONDARY_OK = true;
                 if (Managers.roomManager.containsRoom(this._roomID))
                 {
