@@ -329,7 +329,6 @@ namespace Holo.Virtual.Users
         }
         internal void ProcessPacketD_()
         {
-            string model;
             int roomid = Encoding.decodeVL64(this.currentPacket.Substring(2, this.currentPacket.Length - 5));
             this.sendData("Bf");
             this.sendData("@S");
@@ -347,10 +346,6 @@ namespace Holo.Virtual.Users
                 using (DatabaseClient client = Eucalypt.dbManager.GetClient())
                 {
                     ccts = client.getString("SELECT ccts FROM rooms WHERE id = '" + roomid + "'");
-                }
-                using (DatabaseClient client2 = Eucalypt.dbManager.GetClient())
-                {
-                    model = client2.getString("SELECT model FROM rooms WHERE id = '" + roomid + "'");
                 }
                 this.sendData("AE" + ccts + Convert.ToChar(2) + Encoding.encodeVL64(roomid));
                 this._ROOMACCESS_SECONDARY_OK = true;
@@ -540,14 +535,9 @@ namespace Holo.Virtual.Users
             if (this._inPublicroom)
             {
                 string ccts;
-                string roomModel;
                 using (DatabaseClient client2 = Eucalypt.dbManager.GetClient())
                 {
                     ccts = client2.getString("SELECT ccts FROM rooms WHERE id = '" + roomid + "'");
-                }
-                using (DatabaseClient client3 = Eucalypt.dbManager.GetClient())
-                {
-                    roomModel = client3.getString("SELECT model FROM rooms WHERE id = '" + roomid + "'");
                 }
                 this.sendData("AE" + ccts + Convert.ToChar(2) + Encoding.encodeVL64(roomid));
                 this._ROOMACCESS_SECONDARY_OK = true;
