@@ -149,7 +149,7 @@ namespace Holo.Virtual.Users
         internal void ProcessPacketListEvents()
         {
             int categoryid = Encoding.decodeVL64(this.currentPacket.Substring(2));
-            if ((categoryid >= 1) && (categoryid <= 11))
+            if (Managers.eventManager.categoryOK(categoryid))
             {
                 this.sendData("Eq" + Encoding.encodeVL64(categoryid) + Managers.eventManager.getEvents(categoryid));
             }
