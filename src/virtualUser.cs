@@ -490,16 +490,16 @@ namespace Holo.Virtual.Users
 
         internal void ProcessPacketFC()
         {
-            int sval;
+            int maxRooms;
             int roomCount;
             StringBuilder builder = new StringBuilder();
             using (DatabaseClient client = Eucalypt.dbManager.GetClient())
             {
-                sval = client.getInt("SELECT sval FROM system_config WHERE skey = 'navigator_createroom_maxrooms'");
+                maxRooms = client.getInt("SELECT sval FROM system_config WHERE skey = 'navigator_createroom_maxrooms'");
                 client.AddParamWithValue("owner", this._Username);
                 roomCount = client.getInt("SELECT count(id) FROM rooms WHERE owner = @owner");
             }
-            if (roomCount < sval)
+            if (roomCount < maxRooms)
             {
                 builder.Append(Encoding.encodeVL64(0));
             }
@@ -507,7 +507,7 @@ namespace Holo.Virtual.Users
             {
                 builder.Append(Encoding.encodeVL64(1));
             }
-            builder.Append(Encoding.encodeVL64(sval));
+            builder.Append(Encoding.encodeVL64(maxRooms));
             this.sendData("H@" + builder);
         }
 
